@@ -108,10 +108,10 @@ namespace RenraLia.FBGraph.Stubs
                 tokens[token] = store.signed_in;
                 Send(response, 200, "access_token=" + token + "&expires=3600");
             }
-            else if (call == "GET " && path[0] != "me")
+            else if (call == "GET " && (path[0] != "me" || signedIn))
             {
-                Send(response, 200, Pick(Find(store.users.Concat(store.events), Id(path[0])), "id", "name", "first_name", "last_name", "link", "email",
-                                         "start_time", "end_time", "location", "venue"));
+                Send(response, 200, Pick(Find(store.users.Concat(store.events), path[0] == "me" ? user : Id(path[0])),
+                                         "id", "name", "first_name", "last_name", "link", "email", "start_time", "end_time", "location", "venue"));
             }
             else if (!signedIn)
                 throw new InvalidOperationException("An active access token must be used.");
@@ -124,9 +124,6 @@ namespace RenraLia.FBGraph.Stubs
             NameValueCollection form = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd());
             switch (call)
             {
-                case "GET ":
-                    Send(response, 200, Pick(Find(store.users, id), "id", "name", "first_name", "last_name", "link", "email"));
-                    break;
                 case "GET friends":
                     Send(response, 200, Data(Friends(id).Select(u => Pick(u, "id", "name"))));
                     break;
