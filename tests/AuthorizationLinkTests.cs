@@ -17,7 +17,7 @@ namespace RenraLia.FBGraph.Tests
                 Permissions = new List<FBPermissions> { FBPermissions.email, FBPermissions.user_events }
             };
 
-            Assert.Equal("https://graph.facebook.com/oauth/authorize?client_id=4711&redirect_uri=http://localhost/callback&scope=email,user_events",
+            Assert.Equal("https://graph.facebook.com/oauth/authorize?client_id=4711&redirect_uri=http%3a%2f%2flocalhost%2fcallback&scope=email,user_events",
                 facebook.GetAuthorizationLink());
         }
     }

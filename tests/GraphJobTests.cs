@@ -4,8 +4,10 @@ namespace RenraLia.FBGraph.Tests
     using System.Collections.Generic;
     using System.Linq;
     using System.Net;
+    using System.Net.Sockets;
     using RenraLia.FBGraph.Connector;
     using RenraLia.FBGraph.Core;
+    using RenraLia.FBGraph.Stubs;
     using Xunit;
 
     /// <summary>
@@ -115,12 +117,19 @@ namespace RenraLia.FBGraph.Tests
         }
 
         [Fact]
-        public void RefusedTokenThrows()
+        public void RefusedOrUnansweredCallThrowsItsError()
         {
             Facebook facebook = GraphHost.NewSession();
             facebook.Token = "refused";
 
             Assert.Throws<WebException>(() => facebook.GetUserAlbums(1001));
+
+            // calls for user 9999 go to a listener that never answers
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            WebRequest.RegisterPrefix("https://graph.facebook.com/9999/", new GraphRedirect("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port));
+            Assert.Equal(WebExceptionStatus.Timeout, Assert.Throws<WebException>(() => facebook.GetUserAlbums(9999)).Status);
+            silent.Stop();
         }
     }
 }
