@@ -69,6 +69,9 @@ namespace RenraLia.FBGraph.Stubs
                 }
                 using (HttpListenerResponse response = context.Response)
                 {
+                    // one connection per call: a kept-alive connection that the listener closes while
+                    // idle could be picked up by the next call just as it closes
+                    response.KeepAlive = false;
                     try
                     {
                         Answer(context.Request, response);
